@@ -282,7 +282,8 @@ namespace TALDANEX.Math.Graph3D
 
                 // Each segment runs from a vertex to the midpoint of the opposite side. Medians
                 // meet at the centroid, strictly inside the triangle, so this point can start the
-                // location ray. A degenerate triangle gives no strict crossing and throws.
+                // location ray. A degenerate triangle gives no strict crossing and throws, which
+                // only the constructor that takes vertices catches.
                 int iRet = SegmentXSegment(m_Vertex[0].GetVector3(), GetCentralPoint(m_Vertex[1].GetVector3(), m_Vertex[2].GetVector3()),
                     m_Vertex[1].GetVector3(), GetCentralPoint(m_Vertex[2].GetVector3(), m_Vertex[0].GetVector3()), ref v);
 
@@ -453,10 +454,16 @@ namespace TALDANEX.Math.Graph3D
                 m_Vertex[0] = Vertex1;
                 m_Vertex[1] = Vertex2;
                 m_Vertex[2] = Vertex3;
-                CalcCircumCircle();
                 CalcEdgesByVertexes();
-                CalcOrigin();
                 CalcRange();
+                // An upright fault-wall piece has two corners at one X/Y. It is still made, and
+                // its circumcircle and origin stay unset.
+                try
+                {
+                    CalcCircumCircle();
+                    CalcOrigin();
+                }
+                catch { }
             }
             #endregion
             #region 属性
@@ -813,8 +820,8 @@ namespace TALDANEX.Math.Graph3D
         Vertex m_OutterFoot3 = null;
         #region 初始化框架
         /// <summary>
-        /// Each chain has a sentinel root that points to itself when empty. The root triangle uses
-        /// a small non-degenerate dummy so its constructor does not throw on a zero determinant.
+        /// Each chain has a sentinel root that points to itself when empty. The root triangle is a
+        /// small dummy that is never part of the mesh.
         /// </summary>
         private void UpdateRoot()
         {
