@@ -1509,12 +1509,12 @@ namespace TALDANEX.Math.Graph3D
         {
             List<Triangle> Triangles = GetTriangles();
 
-            Vertex StartVertex = null;
-            Vertex EndVertex = null;
             // Each polyline segment is a pair of consecutive rows. Column 0 holds X and column 1
             // holds Y, and the fault segments are given Z 0.
             for (int i = 0; i < FractureData.GetLength(0) - 1; i++)
             {
+                Vertex StartVertex = null;
+                Vertex EndVertex = null;
                 PointD StartPoint = new PointD(FractureData[i, 0], FractureData[i, 1],0);
                 PointD EndPoint = new PointD(FractureData[i + 1, 0], FractureData[i + 1, 1],0);
 
