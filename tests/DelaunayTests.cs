@@ -14,11 +14,16 @@ namespace Triangulation.Tests
         }
 
         /// <summary>
-        /// A triangle as the sorted "x y z" text of its corners, rounded to four places.
+        /// A corner as "x y z", rounded to four places.
         /// </summary>
+        static string Xyz(Delaunay.Vertex v)
+        {
+            return string.Format("{0:0.####} {1:0.####} {2:0.####}", v.X, v.Y, v.Z);
+        }
+
         static string Corners(Delaunay.Triangle Tri)
         {
-            return string.Join(" | ", Tri.Vertexes.Select(v => string.Format("{0:0.####} {1:0.####} {2:0.####}", v.X, v.Y, v.Z)).OrderBy(c => c));
+            return string.Join(" | ", Tri.Vertexes.Select(Xyz).OrderBy(c => c));
         }
 
         static List<string> Mesh(Delaunay delaunay)
@@ -104,8 +109,7 @@ namespace Triangulation.Tests
         {
             Delaunay delaunay = Square(1, 2, 3, 4);
             delaunay.Fracture(Fault);
-            List<string> corners = delaunay.GetTriangles().SelectMany(t => t.Vertexes)
-                .Select(v => string.Format("{0:0.####} {1:0.####} {2:0.####}", v.X, v.Y, v.Z)).ToList();
+            List<string> corners = delaunay.GetTriangles().SelectMany(t => t.Vertexes).Select(Xyz).ToList();
             Assert.Equal(10, delaunay.GetTriangles().Count);
             Assert.Contains("0 2.0833 4", corners);
             Assert.Contains("0 2.0833 1", corners);
