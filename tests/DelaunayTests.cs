@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TALDANEX.Math.Graph3D;
 using Xunit;
@@ -18,7 +19,7 @@ namespace Triangulation.Tests
         /// </summary>
         static string Xyz(Delaunay.Vertex v)
         {
-            return string.Format("{0:0.####} {1:0.####} {2:0.####}", v.X, v.Y, v.Z);
+            return string.Format(CultureInfo.InvariantCulture, "{0:0.####} {1:0.####} {2:0.####}", v.X, v.Y, v.Z);
         }
 
         static string Corners(Delaunay.Triangle Tri)
@@ -146,7 +147,7 @@ namespace Triangulation.Tests
             Assert.Equal(4, delaunay.GetTriangles().Count);
             delaunay.FractureA(fault);
             List<string> corners = delaunay.GetTriangles().SelectMany(t => t.Vertexes)
-                .Select(v => string.Format("{0:0.####} {1:0.####}", v.X, v.Y)).ToList();
+                .Select(v => string.Format(CultureInfo.InvariantCulture, "{0:0.####} {1:0.####}", v.X, v.Y)).ToList();
             Assert.Contains("10 5.0833", corners);
             Assert.Contains("15.5455 5.5455", corners);
         }
