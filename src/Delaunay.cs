@@ -1521,20 +1521,14 @@ namespace TALDANEX.Math.Graph3D
                 for (int j = 0; j < Triangles.Count; j++)
                 {
                     Triangle triangle = Triangles[j];
+                    // A triangle that holds an end of the segment is cut as well, as Fracture
+                    // cuts it.
                     if (StartVertex == null)
                     {
-                        if (triangle.IsPointInTriangle(new Vertex(StartPoint.X, StartPoint.Y)))
-                        {
-                            break;
-                        }
                         StartVertex = new Vertex(StartPoint.X, StartPoint.Y);
                     }
                     if (EndVertex == null)
                     {
-                        if (triangle.IsPointInTriangle(new Vertex(EndPoint.X, EndPoint.Y)))
-                        {
-                            break;
-                        }
                         EndVertex = new Vertex(EndPoint.X, EndPoint.Y);
                     }
 

@@ -127,6 +127,16 @@ namespace Triangulation.Tests
             expected.Fracture(Fault);
             Assert.Equal(10, delaunay.GetTriangles().Count);
             Assert.Equal(Mesh(expected), Mesh(delaunay));
+
+            // A fault that starts inside the first triangle tested is cut there and beyond.
+            delaunay = Square(1, 2, 3, 4);
+            expected = Square(1, 2, 3, 4);
+            Delaunay.Vertex[] first = delaunay.GetTriangles()[0].Vertexes;
+            double[,] fault = { { first.Average(v => v.X), first.Average(v => v.Y) }, { 11, 3 } };
+            delaunay.FractureA(fault);
+            expected.Fracture(fault);
+            Assert.True(delaunay.GetTriangles().Count > 2);
+            Assert.Equal(Mesh(expected), Mesh(delaunay));
         }
 
         [Fact]
