@@ -493,7 +493,7 @@ namespace TALDANEX.Math.Graph3D
             /// <returns></returns>
             public bool IsPointInCircumCircle(Vertex Point)
             {
-                return Vertex.Length(Point, m_CircumCircle) <= m_Radius;
+                return Vertex.Length(Point, m_CircumCircle) < m_Radius;
             }
 
             /// <summary>
@@ -1083,8 +1083,9 @@ namespace TALDANEX.Math.Graph3D
                 // common edge.
                 if (!bFind)
                 {
-                    // Containment uses the 2D circumradius and is inclusive, so a point exactly on
-                    // the circle also causes a flip.
+                    // Containment uses the 2D circumradius and is strict, so a point exactly on
+                    // the circle causes no flip, and four points on one circle do not flip back
+                    // and forth for ever.
                     if (!Triangle2.IsPointInCircumCircle(v1)) // 如果该连线符合Delaunay三角条件,返回
                         return;
                 }

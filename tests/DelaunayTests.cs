@@ -67,6 +67,15 @@ namespace Triangulation.Tests
         }
 
         [Fact]
+        public void AddDelaunayPoints_EndsWhenThePointsShareOneCircle()
+        {
+            // All five points lie on the circle about (0.5,1.5) through (0,0).
+            System.Threading.Tasks.Task<Delaunay> run = System.Threading.Tasks.Task.Run(() => Triangulate(2, 3, P(1, 3, 4), P(2, 2, 2), P(0, 0, 3), P(2, 1, 3), P(0, 3, 6)));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(5, run.Result.GetVertexes().Count);
+        }
+
+        [Fact]
         public void RemoveOutterTriangle_LeavesOnlyTheTrianglesOfThePoints()
         {
             Delaunay delaunay = Triangulate(10, 10, Quad);
@@ -114,8 +123,8 @@ namespace Triangulation.Tests
             Assert.Equal(10, delaunay.GetTriangles().Count);
             Assert.Contains("0 2.0833 4", corners);
             Assert.Contains("0 2.0833 1", corners);
-            Assert.Contains("7.3077 2.6923 4", corners);
-            Assert.Contains("7.3077 2.6923 2", corners);
+            Assert.Contains("10 2.9167 3", corners);
+            Assert.Contains("10 2.9167 2", corners);
         }
 
         [Fact]
@@ -159,7 +168,7 @@ namespace Triangulation.Tests
             List<string> corners = delaunay.GetTriangles().SelectMany(t => t.Vertexes)
                 .Select(v => string.Format(CultureInfo.InvariantCulture, "{0:0.####} {1:0.####}", v.X, v.Y)).ToList();
             Assert.Contains("10 5.0833", corners);
-            Assert.Contains("15.5455 5.5455", corners);
+            Assert.Contains("20 5.9167", corners);
         }
         #endregion
 
