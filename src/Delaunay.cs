@@ -333,7 +333,7 @@ namespace TALDANEX.Math.Graph3D
             /// <param name="APoint"></param>
             /// <param name="StartPoint"></param>
             /// <param name="EndPoint"></param>
-            private int PointOnSegment(PointD APoint, PointD StartPoint, PointD EndPoint)
+            internal int PointOnSegment(PointD APoint, PointD StartPoint, PointD EndPoint)
             {
                 double Tolerance = 1E-10;
                 // This is the 2D cross product of (End-Start) and (Point-Start). Its sign tells
@@ -504,6 +504,7 @@ namespace TALDANEX.Math.Graph3D
             public bool IsPointInTriangle(Vertex Point)
             {
                 int iFlag = 0;
+                int iOnEdge = 0;
                 Delaunay.PointD APoint = Point.GetVector3();
 
                 // The bounding box test rejects far points cheaply before the three side tests.
@@ -515,15 +516,18 @@ namespace TALDANEX.Math.Graph3D
                     Delaunay.PointD StartPoint = m_Vertex[i].GetVector3();
                     Delaunay.PointD EndPoint = m_Vertex[(i + 1) % 3].GetVector3();
 
-                    // The point is inside only when all three side tests give the same result. A
-                    // point within tolerance of just one edge gets 0 for that edge and a sign for
-                    // the others, so it is reported as not inside.
-                    if (i == 0)
-                        iFlag = PointOnSegment(APoint, StartPoint, EndPoint);
-                    else if (PointOnSegment(APoint, StartPoint, EndPoint) != iFlag)
+                    // The point is inside when the side tests that give a sign agree. A point
+                    // within tolerance of just one edge gets 0 for it and lies on that edge, so it
+                    // is inside; one that gets 0 for two edges is a corner and is not.
+                    int iSide = PointOnSegment(APoint, StartPoint, EndPoint);
+                    if (iSide == 0)
+                        iOnEdge++;
+                    else if (iFlag == 0)
+                        iFlag = iSide;
+                    else if (iSide != iFlag)
                         return false;
                 }
-                return true;
+                return iOnEdge < 2;
             }
             /// <summary>
             /// 判断点是否在三角形中
@@ -1308,6 +1312,36 @@ namespace TALDANEX.Math.Graph3D
                 // triangle.
                 if (selectIndex == -1 || selectIndex1 == -1)
                     throw new Exception("error: SpliteTriangle");
+                // A point on the old edge would make this piece flat. The triangle across the old
+                // edge is split in two at the point instead, by a spoke from its far corner, and
+                // the old edge leaves the mesh.
+                if (Triangle.PointOnSegment(vert.GetVector3(), OldEdge.Vertexes[0].GetVector3(), OldEdge.Vertexes[1].GetVector3()) == 0)
+                {
+                    Triangle Neighbour = OldEdge.Triangles[0] != null ? OldEdge.Triangles[0] : OldEdge.Triangles[1];
+                    if (Neighbour == null)
+                        continue;
+                    RemoveTriangleFromChain(Neighbour);
+                    Edge Spoke = null;
+                    for (int j = 0; j < 3; j++)
+                    {
+                        if (Neighbour.Vertexes[j] != OldEdge.Vertexes[0] && Neighbour.Vertexes[j] != OldEdge.Vertexes[1])
+                            Spoke = new Edge(Neighbour.Vertexes[j], vert);
+                    }
+                    AddEdgeToChain(Spoke);
+                    for (int j = 0; j < 3; j++)
+                    {
+                        Edge Side = Neighbour.Edges[j];
+                        if (Side == OldEdge)
+                            continue;
+                        // Each other side meets the old edge at one end, and that end's spoke
+                        // closes its piece.
+                        Edge Near = (Side.Vertexes[0] == edge[selectIndex].Vertexes[0] || Side.Vertexes[1] == edge[selectIndex].Vertexes[0]) ? edge[selectIndex] : edge[selectIndex1];
+                        AddTriangleToChain(new Triangle(Side, Near, Spoke));
+                        AddEdgeToQueue(Side);
+                    }
+                    CalcQueue();
+                    continue;
+                }
                 Triangle NewTriangle = new Triangle(edge[selectIndex], edge[selectIndex1], OldEdge);
                 NewTriangle.UpdateTriangleOfEdges();
                 AddTriangleToChain(NewTriangle);

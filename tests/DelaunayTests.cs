@@ -67,6 +67,17 @@ namespace Triangulation.Tests
         }
 
         [Fact]
+        public void AddDelaunayPoints_KeepsAPointThatLiesOnAnEdge()
+        {
+            // (1,1) lies on whichever diagonal the four corners get, so both triangles beside it
+            // are split.
+            Delaunay delaunay = Triangulate(2, 2, P(0, 0, 1), P(2, 0, 2), P(0, 2, 3), P(2, 2, 4), P(1, 1, 5));
+            delaunay.RemoveOutterTriangle();
+            Assert.Equal(5, delaunay.GetVertexes().Count);
+            Assert.Equal(new List<string> { "0 0 1 | 0 2 3 | 1 1 5", "0 0 1 | 1 1 5 | 2 0 2", "0 2 3 | 1 1 5 | 2 2 4", "1 1 5 | 2 0 2 | 2 2 4" }, Mesh(delaunay));
+        }
+
+        [Fact]
         public void AddDelaunayPoints_EndsWhenThePointsShareOneCircle()
         {
             // All five points lie on the circle about (0.5,1.5) through (0,0).
