@@ -654,19 +654,21 @@ namespace TALDANEX.Math.Graph3D
                 else
                 {
                     // R is the position of the crossing along SS..SE. Only values from 0 to 1
-                    // inclusive lie on the segment.
+                    // inclusive, give or take 1e-10 of rounding, lie on the segment, so a ray
+                    // through a corner meets both edges there.
                     r = ((LE.X - LS.X) * (SS.Y - LS.Y) - (SS.X - LS.X) * (LE.Y - LS.Y)) / det;
-                    if (r >= 0 && r <= 1)
+                    if (r >= -1E-10 && r <= 1 + 1E-10)
                     {
                         x = SS.X + (SE.X - SS.X) * r;
                         y = SS.Y + (SE.Y - SS.Y) * r;
 
                         // Matching signs of the ray direction and of the offset to the crossing
                         // mean the crossing is ahead of LS, which returns 1. Opposite signs mean
-                        // it is behind, which returns -1.
+                        // it is behind, which returns -1. X decides only when the ray runs at
+                        // least as much along X as along Y, so rounding in a steep ray's X does not.
                         int XX = System.Math.Sign(LE.X - LS.X);
                         int xX = System.Math.Sign(x - LS.X);
-                        if (XX != 0 && xX != 0)
+                        if (XX != 0 && xX != 0 && System.Math.Abs(LE.X - LS.X) >= System.Math.Abs(LE.Y - LS.Y))
                         {
                             return System.Math.Sign(xX * XX);
                         }

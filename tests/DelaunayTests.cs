@@ -209,6 +209,10 @@ namespace Triangulation.Tests
         {
             Assert.Equal(1, Delaunay.Triangle.RayXSegment(P(0, 0, 0), P(1, 0, 0), P(2, -1, 0), P(2, 1, 0)));
             Assert.Equal(-1, Delaunay.Triangle.RayXSegment(P(0, 0, 0), P(1, 0, 0), P(-2, -1, 0), P(-2, 1, 0)));
+            // A steep ray whose X differs only by rounding is read along Y.
+            Assert.Equal(1, Delaunay.Triangle.RayXSegment(P(1.0000000000000036, -4.708203932499369, 0), P(1, 6, 0), P(25.79255536950676, -7.062305898749054, 0), P(0, 0, 0)));
+            // A ray through the segment's end meets it despite rounding.
+            Assert.Equal(1, Delaunay.Triangle.RayXSegment(P(5.0 / 3, 4.0 / 3, 0), P(0, 3, 0), P(2, 2, 0), P(1, 2, 0)));
         }
     }
 }
