@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using TALDANEX.Math.Graph3D;
 using Xunit;
 
@@ -77,13 +78,12 @@ namespace Triangulation.Tests
             Assert.Equal(new List<string> { "0 0 1 | 0 2 3 | 1 1 5", "0 0 1 | 1 1 5 | 2 0 2", "0 2 3 | 1 1 5 | 2 2 4", "1 1 5 | 2 0 2 | 2 2 4" }, Mesh(delaunay));
         }
 
-        [Fact]
-        public void AddDelaunayPoints_EndsWhenThePointsShareOneCircle()
+        [Fact(Timeout = 10000)]
+        public async Task AddDelaunayPoints_EndsWhenThePointsShareOneCircle()
         {
             // All five points lie on the circle about (0.5,1.5) through (0,0).
-            System.Threading.Tasks.Task<Delaunay> run = System.Threading.Tasks.Task.Run(() => Triangulate(2, 3, P(1, 3, 4), P(2, 2, 2), P(0, 0, 3), P(2, 1, 3), P(0, 3, 6)));
-            Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
-            Assert.Equal(5, run.Result.GetVertexes().Count);
+            Delaunay delaunay = await Task.Run(() => Triangulate(2, 3, P(1, 3, 4), P(2, 2, 2), P(0, 0, 3), P(2, 1, 3), P(0, 3, 6)));
+            Assert.Equal(5, delaunay.GetVertexes().Count);
         }
 
         [Fact]
