@@ -991,7 +991,7 @@ namespace TALDANEX.Math.Graph3D
         /// <param name="Tri"></param>
         /// <param name="Vert"></param>
         /// <returns></returns>
-        internal Triangle GetTriangleByVertex__(Vertex vertex)
+        internal Triangle ScanTriangleByVertex(Vertex vertex)
         {
             Triangle pTriangle = m_TriangleRoot.Head;
             while (pTriangle != m_TriangleRoot)
