@@ -339,12 +339,12 @@ namespace TALDANEX.Math.Graph3D
                 // This is the 2D cross product of (End-Start) and (Point-Start). Its sign tells
                 // which side of the line the point is on, and values within 1e-10 of zero count as
                 // on the line.
-                double iRet = (EndPoint.X - StartPoint.X) * (APoint.Y - StartPoint.Y) -
-                              (APoint.X - StartPoint.X) * (EndPoint.Y - StartPoint.Y);
+                double Cross = (EndPoint.X - StartPoint.X) * (APoint.Y - StartPoint.Y) -
+                               (APoint.X - StartPoint.X) * (EndPoint.Y - StartPoint.Y);
                 int iResult;
-                if (iRet < -Tolerance)
+                if (Cross < -Tolerance)
                     iResult = -1;
-                else if (iRet > Tolerance)
+                else if (Cross > Tolerance)
                     iResult = 1;
                 else
                     iResult = 0;
