@@ -666,28 +666,21 @@ namespace TALDANEX.Math.Graph3D
                         // mean the crossing is ahead of LS, which returns 1. Opposite signs mean
                         // it is behind, which returns -1. X decides only when the ray runs at
                         // least as much along X as along Y, so rounding in a steep ray's X does not.
-                        int XX = System.Math.Sign(LE.X - LS.X);
-                        int xX = System.Math.Sign(x - LS.X);
-                        if (XX != 0 && xX != 0 && System.Math.Abs(LE.X - LS.X) >= System.Math.Abs(LE.Y - LS.Y))
+                        int iRaySign = System.Math.Sign(LE.X - LS.X);
+                        int iCrossSign = System.Math.Sign(x - LS.X);
+                        if (iRaySign != 0 && iCrossSign != 0 && System.Math.Abs(LE.X - LS.X) >= System.Math.Abs(LE.Y - LS.Y))
                         {
-                            return System.Math.Sign(xX * XX);
+                            return System.Math.Sign(iCrossSign * iRaySign);
                         }
                         else
                         {
                             //方向一致
-                            XX = System.Math.Sign(LE.Y - LS.Y);
-                            xX = System.Math.Sign(y - LS.Y);
-                            if (XX != 0 && xX != 0)
+                            iRaySign = System.Math.Sign(LE.Y - LS.Y);
+                            iCrossSign = System.Math.Sign(y - LS.Y);
+                            if (iRaySign != 0 && iCrossSign != 0)
                             {
-                                y = SS.Y + (SE.Y - SS.Y) * r;
-                                y = SS.Y + (SE.Y - SS.Y) * r;
-
                                 //判断是不是在射线的延长线上
-                                XX = System.Math.Sign(LE.Y - LS.Y);
-                                if (XX != 0)
-                                {
-                                    return System.Math.Sign(xX * XX);
-                                }
+                                return System.Math.Sign(iCrossSign * iRaySign);
                             }
                             return 0;
                         }
