@@ -1155,25 +1155,25 @@ namespace TALDANEX.Math.Graph3D
                 {
                     if (j == index2)
                         continue;
-                    Edge NewEdge11 = Triangle1.Edges[i];
-                    Edge NewEdge22 = Triangle2.Edges[j];
+                    Edge OuterEdge1 = Triangle1.Edges[i];
+                    Edge OuterEdge2 = Triangle2.Edges[j];
                     // A pair of outer edges, one from each old triangle, that share a vertex forms
                     // one of the two new triangles together with the new diagonal.
-                    if ((NewEdge11.Vertexes[0] == NewEdge22.Vertexes[0]) || (NewEdge11.Vertexes[0] == NewEdge22.Vertexes[1]) || (NewEdge11.Vertexes[1] == NewEdge22.Vertexes[0]) || NewEdge11.Vertexes[1] == NewEdge22.Vertexes[1])
+                    if ((OuterEdge1.Vertexes[0] == OuterEdge2.Vertexes[0]) || (OuterEdge1.Vertexes[0] == OuterEdge2.Vertexes[1]) || (OuterEdge1.Vertexes[1] == OuterEdge2.Vertexes[0]) || OuterEdge1.Vertexes[1] == OuterEdge2.Vertexes[1])
                     {
                         // A pair that cannot form a triangle, such as collinear points where the
                         // circumcentre has no solution, is skipped by the empty catch.
                         try
                         {
-                            Triangle NewTriangle = new Triangle(NewEdge11, NewEdge22, NewEdge);
+                            Triangle NewTriangle = new Triangle(OuterEdge1, OuterEdge2, NewEdge);
                             NewTriangle.UpdateTriangleOfEdges();
                             AddTriangleToChain(NewTriangle);
 
                             // The outer edges of each new triangle are queued because their
                             // opposite triangles have changed and may now break the empty-circle
                             // rule.
-                            AddEdgeToQueue(NewEdge11);
-                            AddEdgeToQueue(NewEdge22);
+                            AddEdgeToQueue(OuterEdge1);
+                            AddEdgeToQueue(OuterEdge2);
                         }
                         catch
                         {
