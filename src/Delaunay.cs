@@ -888,9 +888,9 @@ namespace TALDANEX.Math.Graph3D
             High = new Vertex(XHigh, YHigh);
 
             UpdateRoot();
-            Triangle innerTriangle = CalcSupperTriangle();
-            innerTriangle.UpdateTriangleOfEdges();
-            AddTriangleToChain(innerTriangle);
+            Triangle superTriangle = CalcSupperTriangle();
+            superTriangle.UpdateTriangleOfEdges();
+            AddTriangleToChain(superTriangle);
         }
         /// <summary>
         /// 添加点集
