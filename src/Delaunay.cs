@@ -143,7 +143,7 @@ namespace TALDANEX.Math.Graph3D
             /// <returns></returns>
             public static double Length(Vertex V1, Vertex V2)
             {
-                return (double)System.Math.Sqrt((V1.X - V2.X) * (V1.X - V2.X) + (V1.Y - V2.Y) * (V1.Y - V2.Y));
+                return System.Math.Sqrt((V1.X - V2.X) * (V1.X - V2.X) + (V1.Y - V2.Y) * (V1.Y - V2.Y));
             }
 
             public override string ToString()
@@ -364,7 +364,7 @@ namespace TALDANEX.Math.Graph3D
             {
                 get
                 {
-                    return (double)m_Radius;
+                    return m_Radius;
                 }
             }
 
@@ -844,10 +844,10 @@ namespace TALDANEX.Math.Graph3D
         {
             double YMiddle = (High.Y + Low.Y) / 2;
             double XMiddle = (High.X + Low.X) / 2;
-            double DeltaMax = (double)System.Math.Sqrt((XMiddle - High.X) * (XMiddle - High.X) + (YMiddle - High.Y) * (YMiddle - High.Y)) * 3;
+            double DeltaMax = System.Math.Sqrt((XMiddle - High.X) * (XMiddle - High.X) + (YMiddle - High.Y) * (YMiddle - High.Y)) * 3;
             //超三角形是一个等边三角形，边长是三倍的两个变化量中的大的，发现太大了，计算量很大
             double HalfAngle = System.Math.PI / 8;
-            double TAN = (double)(1 / System.Math.Tan(HalfAngle));
+            double TAN = 1 / System.Math.Tan(HalfAngle);
             Vertex v1 = new Vertex(XMiddle - DeltaMax * TAN, YMiddle - DeltaMax);
             Vertex v2 = new Vertex(XMiddle + DeltaMax * TAN, YMiddle - DeltaMax);
             Vertex v3 = new Vertex(XMiddle, YMiddle + DeltaMax * (float)System.Math.Sqrt(2));
